@@ -49,16 +49,17 @@ namespace Transacoes
 		{
 			string retorno = "";
 			string forHash = "";
+			DateTime agora = DateTime.Now;
 
 			retorno  = "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>";
 			retorno += "<mensagem>";
 			retorno += "   <cabecalho>";
 			retorno += "      <tipoTransacao>SALVA_EMAIL_ATUAL</tipoTransacao>";
 			forHash += "SALVA_EMAIL_ATUAL";
-			retorno += "      <dataTransacao>" + DateTime.Now.Year.ToString("0000") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Day.ToString("00") + "</dataTransacao>";
-			forHash += DateTime.Now.Year.ToString("0000") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Day.ToString("00");
-			retorno += "      <horaTransacao>" + DateTime.Now.Hour.ToString() +  ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString() + "</horaTransacao>";
-			forHash += DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString();
+			retorno += "      <dataTransacao>" + agora.Year.ToString("0000") + "-" + agora.Month.ToString("00") + "-" + agora.Day.ToString("00") + "</dataTransacao>";
+			forHash += agora.Year.ToString("0000") + "-" + agora.Month.ToString("00") + "-" + agora.Day.ToString("00");
+			retorno += "      <horaTransacao>" + agora.Hour.ToString() +  ":" + agora.Minute.ToString() + ":" + agora.Second.ToString() + "</horaTransacao>";
+			forHash += agora.Hour.ToString() + ":" + agora.Minute.ToString() + ":" + agora.Second.ToString();
 			retorno += "   </cabecalho>";
 			retorno += "   <PortalParaSaturno>";
 			retorno += "      <atualizaDados>";
@@ -100,16 +101,17 @@ namespace Transacoes
 		{
 			string retorno = "";
 			string forHash = "";
+			DateTime agora = DateTime.Now;
 
 			retorno  = "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>";
 			retorno += "<mensagem>";
 			retorno += "   <cabecalho>";
 			retorno += "      <tipoTransacao>SALVA_TELEFONE_ATUAL</tipoTransacao>";
 			forHash += "SALVA_TELEFONE_ATUAL";
-			retorno += "      <dataTransacao>" + DateTime.Now.Year.ToString("0000") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Day.ToString("00") + "</dataTransacao>";
-			forHash += DateTime.Now.Year.ToString("0000") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Day.ToString("00");
-			retorno += "      <horaTransacao>" + DateTime.Now.Hour.ToString() +  ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString() + "</horaTransacao>";
-			forHash += DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString();
+			retorno += "      <dataTransacao>" + agora.Year.ToString("0000") + "-" + agora.Month.ToString("00") + "-" + agora.Day.ToString("00") + "</dataTransacao>";
+			forHash += agora.Year.ToString("0000") + "-" + agora.Month.ToString("00") + "-" + agora.Day.ToString("00");
+			retorno += "      <horaTransacao>" + agora.Hour.ToString() +  ":" + agora.Minute.ToString() + ":" + agora.Second.ToString() + "</horaTransacao>";
+			forHash += agora.Hour.ToString() + ":" + agora.Minute.ToString() + ":" + agora.Second.ToString();
 			retorno += "   </cabecalho>";
 			retorno += "   <PortalParaSaturno>";
 			retorno += "      <atualizaDados>";
@@ -163,16 +165,17 @@ namespace Transacoes
 		{
 			string retorno = "";
 			string forHash = "";
+			DateTime agora = DateTime.Now;
 
 			retorno  = "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>";
 			retorno += "<mensagem>";
 			retorno += "   <cabecalho>";
 			retorno += "      <tipoTransacao>SALVA_ENDERECO_ATUAL</tipoTransacao>";
 			forHash += "SALVA_ENDERECO_ATUAL";
-			retorno += "      <dataTransacao>" + DateTime.Now.Year.ToString("0000") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Day.ToString("00") + "</dataTransacao>";
-			forHash += DateTime.Now.Year.ToString("0000") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Day.ToString("00");
-			retorno += "      <horaTransacao>" + DateTime.Now.Hour.ToString() +  ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString() + "</horaTransacao>";
-			forHash += DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString();
+			retorno += "      <dataTransacao>" + agora.Year.ToString("0000") + "-" + agora.Month.ToString("00") + "-" + agora.Day.ToString("00") + "</dataTransacao>";
+			forHash += agora.Year.ToString("0000") + "-" + agora.Month.ToString("00") + "-" + agora.Day.ToString("00");
+			retorno += "      <horaTransacao>" + agora.Hour.ToString() +  ":" + agora.Minute.ToString() + ":" + agora.Second.ToString() + "</horaTransacao>";
+			forHash += agora.Hour.ToString() + ":" + agora.Minute.ToString() + ":" + agora.Second.ToString();
 			retorno += "   </cabecalho>";
 			retorno += "   <PortalParaSaturno>";
 			retorno += "      <atualizaDados>";
@@ -243,16 +246,17 @@ namespace Transacoes
 		{
 			string retorno = "";
 			string forHash = "";
+			DateTime agora = DateTime.Now;
 
 			retorno  = "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>";
 			retorno += "<mensagem>";
 			retorno += "   <cabecalho>";
 			retorno += "      <tipoTransacao>SALVA_UREGI</tipoTransacao>";
 			forHash += "SALVA_UREGI";
-			retorno += "      <dataTransacao>" + DateTime.Now.Year.ToString("0000") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Day.ToString("00") + "</dataTransacao>";
-			forHash += DateTime.Now.Year.ToString("0000") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Day.ToString("00");
-			retorno += "      <horaTransacao>" + DateTime.Now.Hour.ToString() +  ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString() + "</horaTransacao>";
-			forHash += DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString();
+			retorno += "      <dataTransacao>" + agora.Year.ToString("0000") + "-" + agora.Month.ToString("00") + "-" + agora.Day.ToString("00") + "</dataTransacao>";
+			forHash += agora.Year.ToString("0000") + "-" + agora.Month.ToString("00") + "-" + agora.Day.ToString("00");
+			retorno += "      <horaTransacao>" + agora.Hour.ToString() +  ":" + agora.Minute.ToString() + ":" + agora.Second.ToString() + "</horaTransacao>";
+			forHash += agora.Hour.ToString() + ":" + agora.Minute.ToString() + ":" + agora.Second.ToString();
 			retorno += "   </cabecalho>";
 			retorno += "   <PortalParaSaturno>";
 			retorno += "      <atualizaDados>";

@@ -246,16 +246,17 @@ namespace Transacoes
 		{
 			string retorno = "";
 			string forHash = "";
+			DateTime agora = DateTime.Now;
 
 			retorno  = "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>";
 			retorno += "<mensagem>";
 			retorno += "<cabecalho>";
 			retorno += "<tipoTransacao>LOGIN</tipoTransacao>";
 			forHash += "LOGIN";
-			retorno += "<dataTransacao>" + DateTime.Now.Year.ToString("0000") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Day.ToString("00") + "</dataTransacao>";
-			forHash += DateTime.Now.Year.ToString("0000") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Day.ToString("00");
-			retorno += "<horaTransacao>" + DateTime.Now.Hour.ToString() +  ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString() + "</horaTransacao>";
-			forHash += DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString();
+			retorno += "<dataTransacao>" + agora.Year.ToString("0000") + "-" + agora.Month.ToString("00") + "-" + agora.Day.ToString("00") + "</dataTransacao>";
+			forHash += agora.Year.ToString("0000") + "-" + agora.Month.ToString("00") + "-" + agora.Day.ToString("00");
+			retorno += "<horaTransacao>" + agora.Hour.ToString() +  ":" + agora.Minute.ToString() + ":" + agora.Second.ToString() + "</horaTransacao>";
+			forHash += agora.Hour.ToString() + ":" + agora.Minute.ToString() + ":" + agora.Second.ToString();
 			retorno += "</cabecalho>";
 			retorno += "<PortalParaSaturno>";
 			retorno += "<login>";
