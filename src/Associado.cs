@@ -16,7 +16,7 @@ namespace Transacoes
 		
 				Transacoes.br.com.gardalix.WSLoginAssociadoSaturno.LoginAssociadoSaturno wsSaturno = new Transacoes.br.com.gardalix.WSLoginAssociadoSaturno.LoginAssociadoSaturno();
 				wsSaturno.Url=System.Configuration.ConfigurationManager.AppSettings["URLProviderSaturno"] + "LoginAssociadoSaturno.asmx";
-				wsSaturno.Timeout = -1;
+				wsSaturno.Timeout = System.Threading.Timeout.Infinite;
 				string resposta = wsSaturno.LoginAssociadoSaturno_Operation(envio);
 
 				System.Data.DataSet data = new System.Data.DataSet();

@@ -19,7 +19,7 @@ namespace Transacoes
 				Transacoes.br.com.gardalix.WSLoginAssociadoSaturno.LoginAssociadoSaturno 
 					wsSaturno = new Transacoes.br.com.gardalix.WSLoginAssociadoSaturno.LoginAssociadoSaturno();
 				wsSaturno.Url=System.Configuration.ConfigurationManager.AppSettings["URLProviderSaturno"] + "LoginAssociadoSaturno.asmx";
-				wsSaturno.Timeout = -1;
+				wsSaturno.Timeout = System.Threading.Timeout.Infinite;
 				string resposta = wsSaturno.LoginAssociadoSaturno_Operation(xml);
 
 				System.Data.DataSet data = new System.Data.DataSet();
@@ -196,7 +196,7 @@ namespace Transacoes
 				Transacoes.br.com.gardalix.WSLoginAssociadoTethys.LoginAssociadoTethys 
 					wsTethys = new Transacoes.br.com.gardalix.WSLoginAssociadoTethys.LoginAssociadoTethys();
 				wsTethys.Url=System.Configuration.ConfigurationManager.AppSettings["URLProviderTethys"] + "LoginAssociadoTethys.asmx";
-				wsTethys.Timeout = -1;
+				wsTethys.Timeout = System.Threading.Timeout.Infinite;
 				string resposta = wsTethys.LoginAssociadoTethys_Operation(xml);
 
 				System.Data.DataSet data = new System.Data.DataSet();
